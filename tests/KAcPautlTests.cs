@@ -26,6 +26,10 @@ public class KAcPautlTests : IClassFixture<StandIn>
         Assert.NotEmpty(error);
         Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "clave" }, out object dataOut, out error));
         Assert.Equal(new object[] { "ana" }, (object[])dataOut);
+
+        // the server's certificate is for localhost, not for the name asked
+        server.Set_Appserver("127.0.0.1", standIn.Port);
+        Assert.Throws<COMException>(() => server.ProgramLogin(new object[] { "ana", "clave" }, out _, out _));
     }
 
     [Fact]

@@ -9,7 +9,10 @@ namespace KactusDiscovery
         // valueA: host of the application server; valueB: its TCP port
         public ServiceWrapper(string valueA, string valueB)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+            // TLS: the server shows a certificate for the host valueA, and the login's data cross encrypted
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.Transport);
+            binding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
+            ChannelFactory<T> factory = new ChannelFactory<T>(binding,
                 new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
             Channel = factory.CreateChannel();
         }

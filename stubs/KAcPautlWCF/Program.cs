@@ -1,12 +1,17 @@
 // Stand-in for the maker's application server behind IKAcPautlWCF: answers each call from what it sent, one line printed a call.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using KAcPautlBD.ServiceReference;
 
@@ -151,13 +156,75 @@ namespace KAcPautlWCF
         }
     }
 
+    // Mono's net.tcp can't take the client's TLS upgrade: this front takes it with the server's certificate
+    // and hands the session, once unwrapped, to the service on an inner loopback port.
+    static class TlsFront
+    {
+        public static void Serve(TcpClient client, X509Certificate2 certificate, int inner)
+        {
+            using (client)
+            using (TcpClient service = new TcpClient("localhost", inner))
+            {
+                Stream stream = client.GetStream();
+                MemoryStream preamble = new MemoryStream();
+                Copy(stream, preamble, 6);                      // version, mode and the via's record type
+                Copy(stream, preamble, Size(stream, preamble)); // via
+                Copy(stream, preamble, 2);                      // encoding
+                if (stream.ReadByte() != 0x09) return;          // no upgrade request: refused, this server wants TLS
+                Copy(stream, new MemoryStream(), Size(stream, new MemoryStream())); // application/ssl-tls
+                stream.WriteByte(0x0A);
+                SslStream tls = new SslStream(stream);
+                tls.AuthenticateAsServer(certificate);
+                Stream inside = service.GetStream();
+                preamble.WriteTo(inside);
+                new Thread(() => { Pump(inside, tls); client.Close(); }).Start();
+                Pump(tls, inside);
+            }
+        }
+
+        static int Size(Stream from, MemoryStream to)
+        {
+            int size = 0;
+            for (int shift = 0; ; shift += 7)
+            {
+                int b = from.ReadByte();
+                if (b < 0) throw new EndOfStreamException();
+                to.WriteByte((byte)b);
+                size |= (b & 0x7F) << shift;
+                if (b < 0x80) return size;
+            }
+        }
+
+        static void Copy(Stream from, MemoryStream to, int count)
+        {
+            byte[] buffer = new byte[count];
+            for (int read = 0, n; read < count; read += n)
+            {
+                n = from.Read(buffer, read, count - read);
+                if (n == 0) throw new EndOfStreamException();
+            }
+            to.Write(buffer, 0, count);
+        }
+
+        static void Pump(Stream from, Stream to)
+        {
+            try { from.CopyTo(to); } catch (Exception) { }
+        }
+    }
+
     static class Program
     {
+        // KAcPautlWCF.exe PORT PFX: the PKCS#12 file of the server's certificate, without a password
         static void Main(string[] args)
         {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int inner = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
             string address = "net.tcp://localhost:" + args[0] + "/IKAcPautlWCF";
             ServiceHost host = new ServiceHost(typeof(KAcPautlWCF));
-            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IKAcPautlWCF), new NetTcpBinding(SecurityMode.None), address);
+            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IKAcPautlWCF), new NetTcpBinding(SecurityMode.None), address,
+                new Uri("net.tcp://localhost:" + inner + "/IKAcPautlWCF"));
             foreach (OperationDescription operation in endpoint.Contract.Operations)
             {
                 operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
@@ -165,8 +232,16 @@ namespace KAcPautlWCF
             }
             host.Open();
             foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers) dispatcher.ErrorHandlers.Add(new Faults());
-            Console.WriteLine("KAcPautlWCF listening at " + address);
-            Thread.Sleep(Timeout.Infinite);
+            X509Certificate2 certificate = new X509Certificate2(args[1], "");
+            listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
+            listener.Start();
+            Console.WriteLine("KAcPautlWCF listening at " + address + " (TLS, " + certificate.Subject + ")");
+            while (true)
+            {
+                TcpClient client = listener.AcceptTcpClient();
+                // a client that leaves early or refuses the certificate ends only its own connection
+                new Thread(() => { try { TlsFront.Serve(client, certificate, inner); } catch (Exception) { } }).Start();
+            }
         }
     }
 }
