@@ -10,7 +10,7 @@ namespace KAcPautlBD
     [Guid("7EC33D1B-2BBE-4803-8999-9336DC4EF95D")]
     public interface IKAcPautl
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
@@ -33,8 +33,8 @@ namespace KAcPautlBD
         private object g_data_in;
         private object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         string Message = "Su Sesión ha expirado, por favor ingrese nuevamente";
 
@@ -290,11 +290,11 @@ namespace KAcPautlBD
 
 
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            ServiceWrapper<IKAcPautlWCF> service = new ServiceWrapper<IKAcPautlWCF>(valueA, valueB);
+            g_host = host;
+            g_port = port;
+            ServiceWrapper<IKAcPautlWCF> service = new ServiceWrapper<IKAcPautlWCF>(host, port);
             com = service.Channel;
 
         }
@@ -528,7 +528,7 @@ namespace KAcPautlBD
         private void InicializaServer()
         {
             //Conectar al servidor
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_host, g_port);
 
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
             {

@@ -6,14 +6,13 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        // valueA: host of the application server; valueB: its TCP port
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
-            // TLS: the server shows a certificate for the host valueA, and the login's data cross encrypted
+            // TLS: the server shows a certificate for host, and the login's data cross encrypted
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.Transport);
             binding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
             ChannelFactory<T> factory = new ChannelFactory<T>(binding,
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name));
             Channel = factory.CreateChannel();
         }
     }
