@@ -294,8 +294,7 @@ namespace KAcPautlBD
         {
             g_host = host;
             g_port = port;
-            ServiceWrapper<IKAcPautlWCF> service = new ServiceWrapper<IKAcPautlWCF>(host, port);
-            com = service.Channel;
+            com = new ServiceWrapper<IKAcPautlWCF>(host, port).Channel;
 
         }
 
@@ -433,8 +432,7 @@ namespace KAcPautlBD
             try
             {
                 lBA_DataIN = (object[])pDataIN;
-                int ret = com.GenerarRMT(lBA_DataIN);
-                return ret;
+                return com.GenerarRMT(lBA_DataIN);
             }
             catch (FaultException ex)
             {
@@ -444,8 +442,7 @@ namespace KAcPautlBD
             {
                 InicializaServer();
                 lBA_DataIN = (object[])pDataIN;
-                int ret = com.GenerarRMT(lBA_DataIN);
-                return ret;
+                return com.GenerarRMT(lBA_DataIN);
             }
             catch (TimeoutException ex)
             {
